@@ -1,0 +1,230 @@
+using System;
+using UnityEngine;
+using GoogleMobileAds.Api;
+
+public class AdsManager : MonoBehaviour
+{
+	public string appleBannerID;
+	public string appleInterstitialID;
+	public string appleExtraGiftID;
+	public string appleEarnGemsID;
+	public string androidBannerID;
+	public string androidInterstitialID;
+	public string androidExtraGiftID;
+	public string androidEarnGemsID;
+	public bool disableBannerAndInterstitials;
+	
+	private AdRequest adRequest;
+	private InterstitialAd interstitialAd;
+	
+	private Action extraGiftRewardedCallback, extraGiftClosedCallback;
+	private Action earnGemsRewardedCallback, earnGemsClosedCallback;
+	
+	public bool initialized { get; private set; }
+	
+	bool extraGiftRewarded, earnGemsRewarded, extraGiftCancelled, earnGemsCancelled;
+
+	void Awake()
+	{
+		adRequest = new AdRequest.Builder().Build();
+		
+		// A load failure calls both closed callbacks, whichever flow is waiting, so neither caller
+		// is left hanging.
+		RewardBasedVideoAd.Instance.OnAdFailedToLoad += new EventHandler<AdFailedToLoadEventArgs>((sender, args) => {
+			Debug.LogError("Failed to load rewarded video ad: " + args.Message);
+			if (extraGiftClosedCallback != null)
+				extraGiftClosedCallback();
+			if (earnGemsClosedCallback != null)
+				earnGemsClosedCallback();
+		});
+		
+		// Banners and interstitials start only after at least one finished game, unless turned
+		// off; rewarded video is not affected.
+		if (GameManager.Instance.numberOfGamesPlayed > 0 && !disableBannerAndInterstitials)
+		{
+			Initialize();
+		}
+	}
+	
+	public void Initialize()
+	{
+		// Only the first call builds the banner and interstitial; later calls do nothing.
+		if (initialized) return;
+		
+		initialized = true;
+		
+		// The Android IDs are used on every platform; the Apple fields are never read here.
+		string bannerId = androidBannerID;
+		string interstitialId = androidInterstitialID;
+		
+		BannerView bannerView = new BannerView(bannerId, AdSize.SmartBanner, AdPosition.Bottom);
+		bannerView.LoadAd(adRequest);
+		bannerView.Show();
+		
+		interstitialAd = new InterstitialAd(interstitialId);
+		interstitialAd.LoadAd(adRequest);
+	}
+	
+	public void ShowInterstitialAd()
+	{
+  		// Stays null until Initialize runs, so before that this call does nothing.
+  		if (interstitialAd != null)
+		{
+  			interstitialAd.Show();
+  		}
+	}
+	
+	public void LoadExtraGiftAd()
+	{
+		Debug.Log("LoadExtraGiftAd()");
+		
+		string adUnitId = androidExtraGiftID;
+		
+		RewardBasedVideoAd.Instance.LoadAd(adRequest, adUnitId);
+	}
+	
+	public void ShowExtraGiftAd(Action rewarded, Action closed)
+	{
+		extraGiftRewarded = false;
+		extraGiftCancelled = false;
+		
+		extraGiftRewardedCallback = rewarded;
+		extraGiftClosedCallback = closed;
+		
+		// Handlers are added on every call and each removes itself after firing once, so every
+		// show needs its own close or reward event to clean up.
+		RewardBasedVideoAd.Instance.OnAdClosed += OnExtraGiftAdClosed;
+		RewardBasedVideoAd.Instance.OnAdRewarded += OnExtraGiftAdRewarded;
+		
+		if (RewardBasedVideoAd.Instance.IsLoaded())
+		{
+			RewardBasedVideoAd.Instance.Show();
+		}
+		else
+		{
+			// If the ad is not ready yet, it is shown as soon as the load finishes, unless the
+			// flow was cancelled by then.
+			RewardBasedVideoAd.Instance.OnAdLoaded += OnExtraGiftAdLoaded;
+		}
+	}
+	
+	public void CancelExtraGiftAd()
+	{
+		// Only sets a flag; the ad keeps loading or playing, but its callbacks are skipped.
+		extraGiftCancelled = true;
+	}
+	
+	void OnExtraGiftAdRewarded(object sender, Reward reward)
+	{
+		Debug.Log("OnExtraGiftAdRewarded!");
+		
+		extraGiftRewarded = true;
+		RewardBasedVideoAd.Instance.OnAdRewarded -= OnExtraGiftAdRewarded;
+	}
+	
+	void OnExtraGiftAdClosed(object sender, EventArgs args)
+	{
+		Debug.Log("OnExtraGiftAdClosed!");
+		
+		RewardBasedVideoAd.Instance.OnAdClosed -= OnExtraGiftAdClosed;
+		
+		if (extraGiftCancelled) return;
+		
+		// The closed callback always runs before the rewarded one, and rewarded runs only if the
+		// reward event came first.
+		extraGiftClosedCallback();
+		if (extraGiftRewarded)
+		{
+			extraGiftRewardedCallback();
+		}
+	}
+	
+	void OnExtraGiftAdLoaded(object sender, EventArgs args)
+	{
+		Debug.Log("OnExtraGiftAdLoaded!");
+		
+		RewardBasedVideoAd.Instance.OnAdLoaded -= OnExtraGiftAdLoaded;
+		
+		if (extraGiftCancelled) return;
+		
+		RewardBasedVideoAd.Instance.Show();
+	}
+	
+	public void LoadEarnGemsAd()
+	{
+		Debug.Log("LoadEarnGemsAd()");
+		
+		string adUnitId = androidEarnGemsID;
+		
+		RewardBasedVideoAd.Instance.LoadAd(adRequest, adUnitId);
+	}
+	
+	public void ShowEarnGemsAd(Action rewarded, Action closed)
+	{
+		Debug.Log("ShowEarnGemsAd!");
+		
+		earnGemsRewarded = false;
+		earnGemsCancelled = false;
+		
+		earnGemsRewardedCallback = rewarded;
+		earnGemsClosedCallback = closed;
+		
+		RewardBasedVideoAd.Instance.OnAdClosed += OnEarnGemsAdClosed;
+		RewardBasedVideoAd.Instance.OnAdRewarded += OnEarnGemsAdRewarded;
+		
+		if (RewardBasedVideoAd.Instance.IsLoaded())
+		{
+			Debug.Log("Ad appears to be loaded");
+		}
+		else
+		{
+			Debug.Log("Ad does not yet appear to be loaded");
+		}
+		 
+		// Unlike the extra gift flow, Show is called whether or not the ad is loaded, and the
+		// loaded handler is still added.
+		RewardBasedVideoAd.Instance.Show();
+		
+		RewardBasedVideoAd.Instance.OnAdLoaded += OnEarnGemsAdLoaded;
+	}
+	
+	public void CancelEarnGemsAd()
+	{
+		earnGemsCancelled = true;
+	}
+	
+	void OnEarnGemsAdRewarded(object sender, Reward reward)
+	{
+		Debug.Log("OnEarnGemsAdRewarded!");
+		
+		earnGemsRewarded = true;
+		RewardBasedVideoAd.Instance.OnAdRewarded -= OnEarnGemsAdRewarded;
+	}
+	
+	void OnEarnGemsAdClosed(object sender, EventArgs args)
+	{
+		Debug.Log("OnEarnGemsAdClosed!");
+		
+		RewardBasedVideoAd.Instance.OnAdClosed -= OnEarnGemsAdClosed;
+		
+		if (earnGemsCancelled) return;
+		
+		// Same order as the extra gift: closed first, then rewarded if it was earned.
+		earnGemsClosedCallback();
+		if (earnGemsRewarded)
+		{
+			earnGemsRewardedCallback();
+		}
+	}
+	
+	void OnEarnGemsAdLoaded(object sender, EventArgs args)
+	{
+		Debug.Log("OnEarnGemsAdLoaded!");
+		
+		RewardBasedVideoAd.Instance.OnAdLoaded -= OnEarnGemsAdLoaded;
+		
+		if (earnGemsCancelled) return;
+		
+		RewardBasedVideoAd.Instance.Show();
+	}
+}
