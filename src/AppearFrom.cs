@@ -37,18 +37,18 @@ public class AppearFrom : MonoBehaviour {
 			break;
 		}
 	}
-	public void Disappear(bool withInherentDelay = false, float delayOverride = -1) {
+	public void Disappear(bool withInherentDelay = false, float delay = -1) {
 		rectTransform.DOKill();
 		switch (axis) {
 		case Axis.Horizontal:
 			rectTransform.anchoredPosition = new Vector2(designPosition.x, rectTransform.anchoredPosition.y);
 			// A horizontal exit goes to the right by the element's width, while entry comes in
 			// from the left.
-			rectTransform.DOAnchorPosX(rectTransform.rect.width, duration).SetEase(Ease.OutBack, 1.2f).SetDelay((withInherentDelay ? INHERENT_DELAY : 0) + (delayOverride != -1 ? delayOverride : delay)).SetUpdate(true);
+			rectTransform.DOAnchorPosX(rectTransform.rect.width, duration).SetEase(Ease.OutBack, 1.2f).SetDelay((withInherentDelay ? INHERENT_DELAY : 0) + (delay != -1 ? delay : this.delay)).SetUpdate(true);
 			break;
 		case Axis.Vertical:
 			rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, designPosition.y);
-			rectTransform.DOMoveY(-rectTransform.rect.height, duration).SetEase(Ease.OutBack, 1.2f).SetDelay((withInherentDelay ? INHERENT_DELAY : 0) + (delayOverride != -1 ? delayOverride : delay)).SetUpdate(true);
+			rectTransform.DOMoveY(-rectTransform.rect.height, duration).SetEase(Ease.OutBack, 1.2f).SetDelay((withInherentDelay ? INHERENT_DELAY : 0) + (delay != -1 ? delay : this.delay)).SetUpdate(true);
 			break;
 		}
 	}

@@ -770,10 +770,10 @@ public class Dice : Item
         }
 
         ControlledByPlayer = false;
-        return spawner.SpawnDice();
+        return spawner.SpawnDice(true);
     }
 
-    public void Despawn(float delay, int comboMultiplier = 0)
+    public void Despawn(float delay = 0f, int comboMultiplier = 0)
     {
         StopJumping();
 

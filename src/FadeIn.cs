@@ -38,20 +38,20 @@ public class FadeIn : MonoBehaviour {
 			}
 		}
 	}
-	public void Disappear(bool withInherentDelay = false, float delayOverride = -1) {
+	public void Disappear(bool withInherentDelay = false, float delay = -1) {
 		Graphic graphic = GetComponent<Graphic>();
 		bool blurred = graphic.material.name == "BlurredUI";
 		if (blurred) {
 			//Blur Out
 			graphic.DOComplete();
 			graphic.materialForRendering.color = blurMaterialColor;
-			graphic.materialForRendering.DOColor(Color.white, duration).SetDelay((withInherentDelay ? INHERENT_DELAY : 0) + (delayOverride != -1 ? delayOverride : delay)).SetUpdate(true);
+			graphic.materialForRendering.DOColor(Color.white, duration).SetDelay((withInherentDelay ? INHERENT_DELAY : 0) + (delay != -1 ? delay : this.delay)).SetUpdate(true);
 			SuperBlur.SuperBlur blur = Camera.main.GetComponent<SuperBlur.SuperBlur>();
 			DOTween.To(() => blur.interpolation, x => blur.interpolation = x, 0, duration).SetUpdate(true);
 			DOTween.To(() => blur.downsample, x => blur.downsample = x, 0, duration).SetUpdate(true);
 			DOTween.To(() => blur.iterations, x => blur.iterations = x, 0, duration).SetUpdate(true);
 		} else {
-			CreateTweeners(withInherentDelay, delayOverride);
+			CreateTweeners(withInherentDelay, delay);
 		}
 	}
 	private Tweener[] CreateTweeners(bool withInherentDelay = false, float delayOverride = -1) {

@@ -7,6 +7,9 @@ using System;
 
 public class GameManager : MonoBehaviour {
 
+	// Shown above the price of every locked shop product.
+	public const string MYSTERY_CHARACTER = "?";
+
 	public bool gotExtraFreeGift { get; private set; }
 	public bool hasGameStarted { get; private set; }
 

@@ -14,12 +14,12 @@ public class PopIn : MonoBehaviour {
 		designPosition = rectTransform.anchoredPosition;
 		if (playOnAwake) Appear();
 	}
-	public void Appear(float delayOverride = -1) {
+	public void Appear(float delay = -1) {
 		// The element snaps offscreen before it animates, so a repeat call always plays the whole
 		// pop.
 		rectTransform.anchoredPosition = offscreenPosition;
-		// A delayOverride of -1 means the inspector delay is used instead.
-		rectTransform.DOAnchorPos(designPosition, duration).SetEase(Ease.OutBack, 1.2f).SetDelay(delayOverride != -1 ? delayOverride : delay).SetUpdate(true);
+		// A delay of -1 means the inspector delay is used instead.
+		rectTransform.DOAnchorPos(designPosition, duration).SetEase(Ease.OutBack, 1.2f).SetDelay(delay != -1 ? delay : this.delay).SetUpdate(true);
 	}
 	public void Disappear(float delayOverride = -1) {
 		rectTransform.anchoredPosition = designPosition;
