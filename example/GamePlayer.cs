@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using TouchScript.Gestures;
 using UnityEngine;
 using UnityEngine.UI;
@@ -121,7 +122,7 @@ public class GamePlayer
 	static string Plain(string text)
 	{
 		var plain = new StringBuilder();
-		foreach (char c in text.Replace("\n", " "))
+		foreach (char c in Regex.Replace(text, "<[^>]*>", "").Replace("\n", " "))
 			plain.Append(c >= '\ue000' && c <= '\uf8ff' ? "\\u" + ((int)c).ToString("x4") : c.ToString());
 		return string.Join(" ", plain.ToString().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
 	}

@@ -39,7 +39,7 @@ namespace UnityEngine {
 	// What the Unity player does for the game: the start registers scenes, marks prefabs and runs frames here.
 	public static class Engine {
 		class PendingInvoke { public MonoBehaviour owner; public string method; public float time, rate; }
-		class PendingLoad { public int index; public AsyncOperation operation; }
+		class PendingLoad { public int index; public AsyncOperation operation; public bool shown; }
 
 		static readonly List<KeyValuePair<string, Action>> buildOrder = new List<KeyValuePair<string, Action>>();
 		static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
@@ -182,7 +182,9 @@ namespace UnityEngine {
 		static void RunLoad() {
 			if (pendingLoad == null) return;
 			PendingLoad load = pendingLoad;
+			// An async load reports 0.9 and is shown that way for a frame before the scene activates.
 			if (load.operation != null && load.operation.progress < 0.9f) { load.operation.progress = Mathf.Min(0.9f, load.operation.progress + 0.3f); return; }
+			if (load.operation != null && !load.shown) { load.shown = true; return; }
 			pendingLoad = null;
 			LoadSceneNow(load.index);
 			if (load.operation != null) { load.operation.progress = 1f; load.operation.isDone = true; }
