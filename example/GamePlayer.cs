@@ -18,6 +18,8 @@ public class GamePlayer
 	public GamePlayer(string dataPath, int seed = 0, bool editor = false)
 	{
 		Engine.Reset();
+		GoogleMobileAds.Api.RewardBasedVideoAd.Relaunch();
+		Dice.comboMultiplier = Dice.numberOfCombosMade = 0;
 		UnityEngine.Random.InitState(seed);
 		Application.isEditor = editor;
 		Application.persistentDataPath = dataPath;

@@ -39,8 +39,10 @@ public static class Scenes
 
 		// The world: board, spawned items, the tutorial arrows
 		GameObject world = new GameObject("World");
+		// Theme 0 is the locked preview, never sold: its price is one no balance reaches, as ShopManager
+		// counts it among the locked themes when it lights the shop badge.
 		List<BoardTheme> boardThemes = new List<BoardTheme> {
-			BoardTheme(100, "Light Grey", "Grey"), BoardTheme(0, "Beige", "Tan"), BoardTheme(100, "Light Green", "Green"), BoardTheme(250, "Light Blue", "Blue")
+			BoardTheme(int.MaxValue, "Light Grey", "Grey"), BoardTheme(0, "Beige", "Tan"), BoardTheme(100, "Light Green", "Green"), BoardTheme(250, "Light Blue", "Blue")
 		};
 		GameObject tilePrefab = Prefab(new GameObject("Tile", typeof(MeshRenderer)));
 		Board board = Make("Board", world.transform, typeof(Board)).GetComponent<Board>();
@@ -61,7 +63,7 @@ public static class Scenes
 
 		// Prefabs of the board's items and of the callouts
 		Text scoreCallout = Prefab(MakeText("Score Callout", null, 0, 0, "+0").gameObject).GetComponent<Text>();
-		List<DiceTheme> diceThemes = new List<DiceTheme> { DiceTheme(100, "Grey"), DiceTheme(0, "White"), DiceTheme(100, "Red"), DiceTheme(250, "Blue") };
+		List<DiceTheme> diceThemes = new List<DiceTheme> { DiceTheme(int.MaxValue, "Grey"), DiceTheme(0, "White"), DiceTheme(100, "Red"), DiceTheme(250, "Blue") };
 		Dice dicePrefab = Prefab(MakeDice("Dice", null, diceThemes, scoreCallout).gameObject).GetComponent<Dice>();
 		Gem gemPrefab = Prefab(MakePickup<Gem>("Gem")).GetComponent<Gem>();
 		Star starPrefab = Prefab(MakePickup<Star>("Star")).GetComponent<Star>();

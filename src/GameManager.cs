@@ -980,7 +980,7 @@ public class GameManager : MonoBehaviour {
 		pauseButton.enabled = true;
 
 		if (TutorialManager.Instance.isActive) {
-			FindObjectOfType<TutorialMovementArrows>().Stop();
+			TutorialManager.Instance.movementArrows.Stop();
 		}
 		
 		foreach (AppearFrom af in pauseScreen.GetComponentsInChildren<AppearFrom>()) {

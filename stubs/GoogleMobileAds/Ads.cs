@@ -90,6 +90,11 @@ namespace GoogleMobileAds.Api {
 			get { return instance ?? (instance = new RewardBasedVideoAd()); }
 		}
 
+		// A new launch of the program starts with no ad loaded and no handlers.
+		internal static void Relaunch() {
+			instance = null;
+		}
+
 		public event EventHandler<EventArgs> OnAdLoaded;
 		public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
 		public event EventHandler<Reward> OnAdRewarded;
