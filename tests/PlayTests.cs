@@ -297,9 +297,11 @@ public class PlayTests
 	public void QuittingTheTutorialCountsNoGameAndPlayStartsItAgain()
 	{
 		using var game = new Driver(editor: true);
-		string view = game.Run("wait 1", "key w", "click Quit");
+		Assert.DoesNotContain("Pause", game.Run("wait 1"));
+		string view = game.Run("key w", "click Quit");
 		Assert.Contains("buttons: Restart", view);
 		Assert.Equal(0, PlayerPrefs.GetInt("GamesPlayed"));
+		Assert.Equal(1f, Time.timeScale);
 		Assert.False(TutorialManager.Instance.isActive);
 		view = game.Run("click Restart", "wait 2", "click Play", "wait 2.5");
 		Assert.True(TutorialManager.Instance.isActive);

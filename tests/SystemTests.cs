@@ -52,19 +52,6 @@ public class SystemTests
 	}
 
 	[Fact]
-	public void QuittingTheTutorialFromThePauseScreenCountsNoGame()
-	{
-		using var game = new Driver(gamesPlayed: 0, editor: true);
-		Assert.True(TutorialManager.Instance.isActive);
-		Assert.DoesNotContain("Pause", game.Run("wait 1"));
-		string view = game.Run("key w", "click Quit");
-		Assert.False(TutorialManager.Instance.isActive);
-		Assert.Contains("Header: Game Over", view);
-		Assert.Equal(0, PlayerPrefs.GetInt("GamesPlayed"));
-		Assert.Equal(1f, Time.timeScale);
-	}
-
-	[Fact]
 	public void DarkModeSwitchesAtOnceAndIsRememberedOffTheBackgroundMovesEvery45Seconds()
 	{
 		using var game = new Driver(gamesPlayed: 3);
