@@ -89,7 +89,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public class Rigidbody : Component { public float mass = 1f; public bool isKinematic, useGravity = true; }
+	public class Rigidbody : Component { public float mass = 1f; }
 	public class Collider : Component { public bool enabled = true; }
 	public class BoxCollider : Collider { public Vector3 size = Vector3.one, center; }
 

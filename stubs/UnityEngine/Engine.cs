@@ -48,7 +48,7 @@ namespace UnityEngine {
 		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
 		static readonly Dictionary<Type, Dictionary<string, MethodInfo>> messages = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 		static PendingLoad pendingLoad;
-		static bool building, inEndOfFrame;
+		static bool building;
 
 		public static Scene ActiveScene { get; private set; }
 		public static int ActiveSceneIndex { get; private set; } = -1;
@@ -171,9 +171,7 @@ namespace UnityEngine {
 			RunCoroutines(false);
 			Guard(() => DG.Tweening.DOTween.ManualUpdate(Time.deltaTime, Time.unscaledDeltaTime));
 			RunLoad();
-			inEndOfFrame = true;
 			RunCoroutines(true);
-			inEndOfFrame = false;
 			foreach (var d in destroyQueue.Where(d => d.Value <= Time.time).ToList()) { destroyQueue.Remove(d); if (d.Key) DestroyNow(d.Key); }
 			behaviours.RemoveAll(b => b.destroyed);
 			Input.EndFrame();
@@ -200,7 +198,6 @@ namespace UnityEngine {
 			coroutines.Add(co);
 			return co;
 		}
-		internal static void StopCoroutines(MonoBehaviour owner) { foreach (Coroutine c in coroutines.Where(c => c.owner == owner)) c.done = true; }
 
 		static void Step(Coroutine co) {
 			while (co.stack.Count > 0) {
@@ -243,7 +240,6 @@ namespace UnityEngine {
 			invokes.Add(new PendingInvoke { owner = owner, method = method, time = Time.time + time, rate = rate });
 		}
 		internal static void CancelInvoke(MonoBehaviour owner, string method) { invokes.RemoveAll(i => i.owner == owner && (method == null || i.method == method)); }
-		internal static bool IsInvoking(MonoBehaviour owner, string method) { return invokes.Any(i => i.owner == owner && i.method == method); }
 		static void RunInvokes() {
 			foreach (PendingInvoke i in invokes.Where(i => i.time <= Time.time).OrderBy(i => i.time).ToList()) {
 				if (!invokes.Contains(i)) continue;
@@ -360,7 +356,6 @@ namespace UnityEngine {
 			return false;
 		}
 
-		internal static bool InEndOfFrame { get { return inEndOfFrame; } }
 	}
 }
 

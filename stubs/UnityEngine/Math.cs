@@ -255,12 +255,6 @@ namespace UnityEngine {
 
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
-		public float xMin => x;
-		public float yMin => y;
-		public float xMax => x + width;
-		public float yMax => y + height;
-		public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
-		public Vector2 size => new Vector2(width, height);
 	}
 
 	public static class Mathf {
@@ -268,7 +262,6 @@ namespace UnityEngine {
 		public const float Deg2Rad = MathF.PI / 180f;
 		public const float Rad2Deg = 180f / MathF.PI;
 		public const float Epsilon = float.Epsilon;
-		public const float Infinity = float.PositiveInfinity;
 
 		public static float Min(float a, float b) => a < b ? a : b;
 		public static int Min(int a, int b) => a < b ? a : b;

@@ -25,10 +25,9 @@ namespace UnityEngine {
 			set { if (this is Component c) c.gameObject.name = value; else objectName = value; }
 		}
 
-		public int GetInstanceID() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 		public override bool Equals(object other) { return other is Object o ? this == o : other == null && destroyed; }
-		public override int GetHashCode() { return GetInstanceID(); }
+		public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
 
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
 		public static bool operator ==(Object a, Object b) {
@@ -43,13 +42,6 @@ namespace UnityEngine {
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Engine.Clone(original, parent); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
-			T copy = (T)Engine.Clone(original, null);
-			Transform t = copy is GameObject g ? g.transform : ((Component)(Object)copy).transform;
-			t.position = position;
-			t.rotation = rotation;
-			return copy;
-		}
 
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		public static Object FindObjectOfType(Type type) {
@@ -95,7 +87,6 @@ namespace UnityEngine {
 		public bool activeInHierarchy {
 			get { return activeSelfValue && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
 		}
-		public bool CompareTag(string t) { return tag == t; }
 
 		public void SetActive(bool value) {
 			if (activeSelfValue == value) return;
@@ -153,7 +144,6 @@ namespace UnityEngine {
 		public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
 		public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
-		public bool CompareTag(string t) { return gameObject.tag == t; }
 	}
 
 	public class Behaviour : Component {
@@ -166,13 +156,10 @@ namespace UnityEngine {
 		[NonSerialized] internal bool awoken, started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-		public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 		public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
 		public void CancelInvoke() { Engine.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
-		public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
 		public static void print(object message) { Debug.Log(message); }
 	}
 
@@ -221,7 +208,6 @@ namespace UnityEngine {
 			Vector3 s = lossyScale, local = Quaternion.Inverse(rotation) * (p - position);
 			return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
 		}
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public void Translate(Vector3 translation, Space relativeTo = Space.Self) {
 			position += relativeTo == Space.Self ? rotation * translation : translation;
 		}

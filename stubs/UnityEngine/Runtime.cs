@@ -72,14 +72,11 @@ namespace UnityEngine {
 		public static void Save() { if (FilePath != null) File.WriteAllText(FilePath, JsonSerializer.Serialize(values)); }
 
 		public static int GetInt(string key, int defaultValue = 0) { return values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0f) { return values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { return values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue; }
 		public static void SetInt(string key, int value) { Set(key, value); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value); }
 		public static bool HasKey(string key) { return values.ContainsKey(key); }
 		public static void DeleteKey(string key) { values.Remove(key); Save(); }
-		public static void DeleteAll() { values.Clear(); Save(); }
 	}
 
 	public struct LayerMask {
