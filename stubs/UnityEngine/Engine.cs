@@ -245,9 +245,7 @@ namespace UnityEngine {
 				if (!invokes.Contains(i)) continue;
 				if (i.owner.destroyed) { invokes.Remove(i); continue; }
 				if (i.rate > 0) i.time += i.rate; else invokes.Remove(i);
-				MethodInfo m = null;
-				for (Type t = i.owner.GetType(); m == null && t != null; t = t.BaseType)
-					m = t.GetMethod(i.method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+				MethodInfo m = Message(i.owner.GetType(), i.method);
 				if (m == null) { Debug.LogError("Trying to Invoke method: " + i.owner.GetType().Name + "." + i.method + " couldn't be called."); continue; }
 				Guard(() => m.Invoke(i.owner, null));
 			}
