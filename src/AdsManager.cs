@@ -28,14 +28,22 @@ public class AdsManager : MonoBehaviour
 	{
 		adRequest = new AdRequest.Builder().Build();
 		
-		// A load failure calls both closed callbacks, whichever flow is waiting, so neither caller
-		// is left hanging.
+		// A load failure closes whichever flow is still waiting, so neither caller is left hanging;
+		// its handlers are removed, so none of them fires on a later load.
 		RewardBasedVideoAd.Instance.OnAdFailedToLoad += new EventHandler<AdFailedToLoadEventArgs>((sender, args) => {
 			Debug.LogError("Failed to load rewarded video ad: " + args.Message);
 			if (extraGiftClosedCallback != null)
-				extraGiftClosedCallback();
+			{
+				RewardBasedVideoAd.Instance.OnAdRewarded -= OnExtraGiftAdRewarded;
+				RewardBasedVideoAd.Instance.OnAdLoaded -= OnExtraGiftAdLoaded;
+				OnExtraGiftAdClosed(sender, args);
+			}
 			if (earnGemsClosedCallback != null)
-				earnGemsClosedCallback();
+			{
+				RewardBasedVideoAd.Instance.OnAdRewarded -= OnEarnGemsAdRewarded;
+				RewardBasedVideoAd.Instance.OnAdLoaded -= OnEarnGemsAdLoaded;
+				OnEarnGemsAdClosed(sender, args);
+			}
 		});
 		
 		// Banners and interstitials start only after at least one finished game, unless turned
@@ -71,6 +79,9 @@ public class AdsManager : MonoBehaviour
   		if (interstitialAd != null)
 		{
   			interstitialAd.Show();
+			// An interstitial shows only once, so a fresh one is loaded for the next game over.
+			interstitialAd = new InterstitialAd(androidInterstitialID);
+			interstitialAd.LoadAd(adRequest);
   		}
 	}
 	
@@ -128,11 +139,15 @@ public class AdsManager : MonoBehaviour
 		
 		RewardBasedVideoAd.Instance.OnAdClosed -= OnExtraGiftAdClosed;
 		
-		if (extraGiftCancelled) return;
+		// The flow is over, so a later load failure does not call its callback again.
+		Action closed = extraGiftClosedCallback;
+		extraGiftClosedCallback = null;
+		
+		if (extraGiftCancelled || closed == null) return;
 		
 		// The closed callback always runs before the rewarded one, and rewarded runs only if the
 		// reward event came first.
-		extraGiftClosedCallback();
+		closed();
 		if (extraGiftRewarded)
 		{
 			extraGiftRewardedCallback();
@@ -175,17 +190,15 @@ public class AdsManager : MonoBehaviour
 		if (RewardBasedVideoAd.Instance.IsLoaded())
 		{
 			Debug.Log("Ad appears to be loaded");
+			RewardBasedVideoAd.Instance.Show();
 		}
 		else
 		{
 			Debug.Log("Ad does not yet appear to be loaded");
+			// As in the extra gift flow, the ad is shown as soon as the load finishes, unless the
+			// flow was cancelled by then.
+			RewardBasedVideoAd.Instance.OnAdLoaded += OnEarnGemsAdLoaded;
 		}
-		 
-		// Unlike the extra gift flow, Show is called whether or not the ad is loaded, and the
-		// loaded handler is still added.
-		RewardBasedVideoAd.Instance.Show();
-		
-		RewardBasedVideoAd.Instance.OnAdLoaded += OnEarnGemsAdLoaded;
 	}
 	
 	public void CancelEarnGemsAd()
@@ -207,10 +220,13 @@ public class AdsManager : MonoBehaviour
 		
 		RewardBasedVideoAd.Instance.OnAdClosed -= OnEarnGemsAdClosed;
 		
-		if (earnGemsCancelled) return;
+		Action closed = earnGemsClosedCallback;
+		earnGemsClosedCallback = null;
+		
+		if (earnGemsCancelled || closed == null) return;
 		
 		// Same order as the extra gift: closed first, then rewarded if it was earned.
-		earnGemsClosedCallback();
+		closed();
 		if (earnGemsRewarded)
 		{
 			earnGemsRewardedCallback();

@@ -85,9 +85,10 @@ public class Board : MonoBehaviour
 		if (tiles != null)
 			foreach (var tile in tiles)
 				DestroyImmediate(tile);
-		// Every child of the board is destroyed, not only tiles from the last build.
-		foreach (Transform child in transform)
-			DestroyImmediate(child.gameObject);
+		// Every child of the board is destroyed, not only tiles from the last build; from the last,
+		// since each destroy takes its child out of the list at once.
+		for (var i = transform.childCount - 1; i >= 0; --i)
+			DestroyImmediate(transform.GetChild(i).gameObject);
 		
 		// A frame adds a ring one tile wide. Width 8 gives 10 columns, with x 0 and 9 as frame.
 		var wholeWidth = width + (themes[theme].hasFrame ? 2 : 0);

@@ -90,6 +90,8 @@ public class CalloutManager : MonoBehaviour
 	public void EnqueueNewBest()
 	{
 		queue.Enqueue(delegate() {
+			// Busy from the start, so the next banner waits for this one through its one-second wait.
+			busy = true;
 			BackgroundFadeOut();
 			ScoreManager.Instance.OnNewBest();
 			newBestEffect.Play();
@@ -142,7 +144,8 @@ public class CalloutManager : MonoBehaviour
 		target.DOAnchorPosX(0f, moveDuration).SetEase(Ease.OutBack, moveOvershoot).OnComplete(delegate() {
 			if (dismissDelay != -1f)
 			{
-				DOTween.Sequence().InsertCallback(dismissDelay == 0f ? pauseDuration : dismissDelay, delegate() {
+				// The wait is the banner's own tween, so a MoveOut or MoveIn of it before then kills it.
+				DOTween.Sequence().SetTarget(target).InsertCallback(dismissDelay == 0f ? pauseDuration : dismissDelay, delegate() {
 					MoveOut(target);
 				});
 			}
@@ -151,8 +154,9 @@ public class CalloutManager : MonoBehaviour
 	
 	void MoveOut(RectTransform target)
 	{
-		// Returns early when there is no current banner, so busy stays as it is.
-		if (!target) return;
+		// Returns early when there is no current banner or it has already moved out, so busy stays
+		// as it is.
+		if (!target || !target.gameObject.activeSelf) return;
 		
 		target.DOKill();
 		target.anchoredPosition = Vector2.zero;
@@ -188,8 +192,8 @@ public class CalloutManager : MonoBehaviour
 		backgroundShown = true;
 		background.gameObject.SetActive(true);
 		background.DOKill();
-		// Starts from clear and fades up to the alpha stored in Awake.
-		background.color = Color.clear;
+		// Starts from the colour stored in Awake at zero alpha and fades up to its alpha.
+		background.color = new Color(backgroundColor.r, backgroundColor.g, backgroundColor.b, 0f);
 		background.DOFade(backgroundColor.a, fadeDuration).SetEase(Ease.OutQuad);
 	}
 	

@@ -817,9 +817,10 @@ public class Dice : Item
 
     public void EnterStarMode()
     {
-        starMode = true;
+        // The moves display is cleared before starMode is set, since SetMovesText skips star mode.
         movesRemaining = 0;
         SetMovesText();
+        starMode = true;
 
         transform.DOPunchScale(Vector3.one * 0.5f, 0.5f, 10);
     }

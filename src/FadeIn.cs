@@ -30,7 +30,9 @@ public class FadeIn : MonoBehaviour {
 			DOTween.To(() => blur.iterations, x => blur.iterations = x, 2, duration).SetUpdate(true);
 		} else {
 			// From() treats the current colour as the end point, so this sets the resting colour
-			// of black at 0.66 alpha, and the fade starts from alpha 0.
+			// of black at 0.66 alpha, and the fade starts from alpha 0. A running fade is finished
+			// first, so it cannot overwrite that colour.
+			graphic.DOComplete();
 			graphic.color = new Color(0, 0, 0, 0.66f);
 			foreach (Tweener tweener in CreateTweeners(withInherentDelay)) {
 				// The outline slot is null when the object has no SmoothOutline.
@@ -61,7 +63,7 @@ public class FadeIn : MonoBehaviour {
 		// end point.
 		graphic.DOComplete();
 		return new Tweener[] {
-			graphic.DOFade(0, duration).SetDelay((withInherentDelay ? INHERENT_DELAY : 0) + delay).SetUpdate(true),
+			graphic.DOFade(0, duration).SetDelay((withInherentDelay ? INHERENT_DELAY : 0) + (delayOverride != -1 ? delayOverride : delay)).SetUpdate(true),
 			outline ? DOTween.ToAlpha(() => outline.effectColor, x => outline.effectColor = x, 0, duration).SetDelay((withInherentDelay ? INHERENT_DELAY : 0) + (delayOverride != -1 ? delayOverride : delay)).SetUpdate(true) : null
 		};
 	}

@@ -329,9 +329,9 @@ public class GameManager : MonoBehaviour {
 		);
 
 		// The PR panel shows on games 9, 19, 29… (played count ending in 9) until all three are
-		// accepted; debugPR forces it even if all were accepted. Game-over has already incremented
+		// accepted; debugPR forces it on any game until then. Game-over has already incremented
 		// the count, so this counts the game just finished.
-		var shouldShowPRPanel = (!hasAcceptedAllPRPanels && numberOfGamesPlayed % 10 == 9 || debugPR);
+		var shouldShowPRPanel = (!hasAcceptedAllPRPanels && (numberOfGamesPlayed % 10 == 9 || debugPR));
 		if (shouldShowPRPanel) {
 
 			// Disable gift panels about free or extra gifts
@@ -880,9 +880,9 @@ public class GameManager : MonoBehaviour {
 	
 	public void SetMovesRemaining(int moves, bool unlimited = false) {
 		if (!movesIndicator.gameObject.activeInHierarchy) return;
-		// There are 13 indicator slots (0 to 12), so counts above 13 are ignored and the previous
-		// count is kept.
-		if (movesIndicatorTexts.Count < moves) return;
+		// There are 13 indicator slots (0 to 12), and lowering a count hides the slot at the old
+		// count too, so counts of 13 and above are ignored and the previous count is kept.
+		if (movesIndicatorTexts.Count <= moves) return;
 
 		if (moves > movesRemaining) {
 			int increase = moves - movesRemaining;
@@ -926,10 +926,11 @@ public class GameManager : MonoBehaviour {
 	
 	public void PauseGame() {
 		paused = true;
-		// The tween uses unscaled time so it keeps running while timeScale drops to zero.
+		// The tween uses unscaled time so it keeps running while timeScale drops to zero. Resume
+		// and Quit kill it through its target, so it cannot end at zero after them.
 		DOTween.To((x) => {
 			Time.timeScale = x;
-		}, 1f, 0f, 0.75f).SetUpdate(true);
+		}, 1f, 0f, 0.75f).SetUpdate(true).SetTarget(this);
 		
 		PlayUISuccessSound();
 		playerTouchInput.enabled = false;
@@ -948,6 +949,7 @@ public class GameManager : MonoBehaviour {
 	public void UnpauseGame() {
 		resumeButton.enabled = false;
 		paused = false;
+		this.DOKill();
 		DOTween.To((x) => {
 			Time.timeScale = x;
 		}, 0f, 1f, 0.5f).SetUpdate(true);
@@ -972,6 +974,7 @@ public class GameManager : MonoBehaviour {
 
 	public void QuitGame() {
 		paused = false;
+		this.DOKill();
 		DOTween.To((x) => {
 			Time.timeScale = x;
 		}, 0f, 1f, 0.5f).SetUpdate(true);

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
+using System.Globalization;
 
 public class GiftPanel : MonoBehaviour
 {
@@ -23,8 +24,9 @@ public class GiftPanel : MonoBehaviour
 		var savedTargetTimeString = PlayerPrefs.GetString("GiftCountdown");
 		if (savedTargetTimeString != String.Empty)
 		{
-			// Reads what SetNewTargetTime wrote. Both sides use the current culture's date format.
-			targetTime = DateTime.Parse(savedTargetTimeString);
+			// Reads what SetNewTargetTime wrote. Both sides use the invariant date format, so a change
+			// of the device's language or region does not break it.
+			targetTime = DateTime.Parse(savedTargetTimeString, CultureInfo.InvariantCulture);
 			StartCountdown();
 		}
 		else
@@ -43,7 +45,7 @@ public class GiftPanel : MonoBehaviour
 		
 		targetTime = DateTime.Now + new TimeSpan(0, minutes, 0);
 		
-		PlayerPrefs.SetString("GiftCountdown", targetTime.ToString());
+		PlayerPrefs.SetString("GiftCountdown", targetTime.Value.ToString(CultureInfo.InvariantCulture));
 	}
 	
 	private void ClearTargetTime()

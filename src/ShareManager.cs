@@ -23,6 +23,7 @@ public class ShareManager : MonoBehaviour {
 		yield return load;
 
 		File.WriteAllBytes (Application.persistentDataPath + "/" + imagePath, load.bytes);
+		load.Dispose ();
 
 		AndroidJavaClass intentClass = new AndroidJavaClass ("android.content.Intent");
 		AndroidJavaObject intentObject = new AndroidJavaObject ("android.content.Intent");

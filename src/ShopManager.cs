@@ -199,15 +199,17 @@ public class ShopManager : MonoBehaviour
 	
 	public void UpdateShopButton()
 	{
-		// Index 0 is never in the owned list, so its price also takes part in these minimums. If
-		// every theme were owned, Min would throw on an empty sequence.
-		int n1 = boardThemes.Where((t, i) => !ownedBoards.Contains(i)).Min(t => t.price);
-		int n2 = diceThemes.Where((t, i) => !ownedDice.Contains(i)).Min(t => t.price);
+		// Index 0 is never sold, so its price takes no part in these minimums; a list with nothing
+		// left to buy counts as unaffordable.
+		int n1 = boardThemes.Where((t, i) => i != 0 && !ownedBoards.Contains(i)).Select(t => t.price).DefaultIfEmpty(int.MaxValue).Min();
+		int n2 = diceThemes.Where((t, i) => i != 0 && !ownedDice.Contains(i)).Select(t => t.price).DefaultIfEmpty(int.MaxValue).Min();
 		
 		// The badge shows when the gems cover the cheapest unowned board or die.
 		if (GameManager.Instance.gems >= Mathf.Min(n1, n2) && !ownsEverything)
 		{
 			shopButtonBadge.gameObject.SetActive(true);
+			// A pulse chain already running is stopped first, so only one ever runs.
+			StopShopButtonPulsing();
 			ScaleShopButton();
 		}
 		else

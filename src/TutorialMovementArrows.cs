@@ -20,6 +20,8 @@ public class TutorialMovementArrows : MonoBehaviour {
 		arrowOutlineColor = upArrow.GetComponent<SmoothOutline>().effectColor;
 	}
 	public void Start() {
+		// A cycle still running is killed, so only one chain ever drives the arrows.
+		sequence.Kill();
 		shouldLoop = true;
 		foreach (RectTransform arrow in allArrows) {
 			arrow.anchoredPosition = Vector2.zero;
@@ -43,5 +45,8 @@ public class TutorialMovementArrows : MonoBehaviour {
 	}
 	public void Stop() {
 		shouldLoop = false;
+	}
+	private void OnDestroy() {
+		sequence.Kill();
 	}
 }

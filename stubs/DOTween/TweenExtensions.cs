@@ -12,6 +12,7 @@ namespace DG.Tweening {
 			return t;
 		}
 		public static T SetRelative<T>(this T t) where T : Tween { if (t != null && !t.started) t.relative = true; return t; }
+		public static T SetTarget<T>(this T t, object target) where T : Tween { if (t != null) t.target = target; return t; }
 		public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { if (t != null) t.unscaled = isIndependentUpdate; return t; }
 		public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { if (t != null) t.onComplete = action; return t; }
 		public static T From<T>(this T t) where T : Tween { (t as Tweener)?.MakeFrom(); return t; }

@@ -267,7 +267,7 @@ namespace UnityEngine {
 		}
 		static void MarkDestroyed(Component c) {
 			c.destroyed = true;
-			if (c is MonoBehaviour mb) { coroutines.RemoveAll(co => co.owner == mb); invokes.RemoveAll(i => i.owner == mb); }
+			if (c is MonoBehaviour mb) { if (mb.awoken) Send(mb, "OnDestroy"); coroutines.RemoveAll(co => co.owner == mb); invokes.RemoveAll(i => i.owner == mb); }
 		}
 
 		// Instantiate: copies the hierarchy and the serialized fields, re-pointing references inside it at the copies.

@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 
 namespace UnityEngine {
-	public class WWW : CustomYieldInstruction {
+	public class WWW : CustomYieldInstruction, IDisposable {
 		public byte[] bytes { get; private set; }
 		public string error { get; private set; }
 		public bool isDone { get; private set; }
@@ -31,6 +31,10 @@ namespace UnityEngine {
 			}
 			if (error != null) Debug.Log("[www] " + url + ": " + error);
 			isDone = true;
+		}
+
+		public void Dispose() {
+			bytes = null;
 		}
 	}
 }
