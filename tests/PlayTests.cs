@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class PlayTests
@@ -138,7 +139,11 @@ public class PlayTests
 		using var game = new Driver(gamesPlayed: 1);
 		game.Run("click Play", "key left", "key space", "wait 1", "click Pause", "click Quit");
 		int logged = game.Log.ToString().Length;
-		string view = game.Run("click Restart", "wait 2");
+		game.Player.Buttons().First(b => b.name == "Restart").Click();
+		game.Player.Wait(0.25f);
+		// The game-over backdrop starts fading only after the 0.3 s that Restart asks for.
+		Assert.Equal(0.66f, GameManager.Instance.gameOverScreen.GetComponentInChildren<FadeIn>().GetComponent<Graphic>().color.a);
+		string view = game.Run("wait 2.75");
 		string log = game.Log.ToString().Substring(logged);
 		Assert.Contains("[sound] Dice Despawn", log);
 		Assert.DoesNotContain("Explosion", log);
@@ -211,6 +216,39 @@ public class PlayTests
 		game.Run("wait 2");
 		Assert.Equal(before + n * v * 2, score.score);
 		Assert.Single(Regex.Matches(game.Log.ToString(), @"\[sound\] New Best"));
+	}
+
+	[Fact]
+	public void BannersShowOneAtATimeEachForItsWholeTurn()
+	{
+		using var game = new Driver(gamesPlayed: 1);
+		game.Run("click Play");
+		CalloutManager callouts = game.Find<CalloutManager>();
+		Text combo = callouts.combo.GetComponent<Text>();
+		// The new best holds the queue through the second before its banner comes in.
+		callouts.EnqueueNewBest();
+		callouts.EnqueueCombo(2);
+		game.Player.Wait(1.2f);
+		Assert.True(callouts.newBest.gameObject.activeSelf);
+		Assert.False(combo.gameObject.activeSelf);
+		game.Player.Wait(4f);
+		Assert.False(combo.gameObject.activeSelf);
+		// On fire with no banner up moves nothing, so it cannot free the queue under the next one.
+		callouts.EnqueueOnFire();
+		callouts.EnqueueNewBest();
+		callouts.EnqueueCombo(3);
+		game.Player.Wait(1.2f);
+		Assert.True(callouts.newBest.gameObject.activeSelf);
+		Assert.False(combo.gameObject.activeSelf);
+		game.Player.Wait(4.5f);
+		// A banner moved out early by on fire does not move the next one out on its old schedule.
+		callouts.EnqueueCombo(5);
+		game.Player.Wait(0.6f);
+		callouts.EnqueueOnFire();
+		callouts.EnqueueCombo(6);
+		game.Player.Wait(1.7f);
+		Assert.True(combo.gameObject.activeSelf);
+		Assert.Equal("Combo x6", combo.text);
 	}
 
 	[Fact]

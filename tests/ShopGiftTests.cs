@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -92,14 +93,18 @@ public class ShopGiftTests
 		Assert.Contains(extra, new[] { 50, 75, 99 });
 		Assert.Contains("Gems Amount: " + extra, view);
 
+		// The countdown is saved in one language and read back in another.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("fa-IR");
 		view = game.Run("click Continue");
 		Assert.Contains("buttons: Restart, Share\n", view);
 		Assert.Contains("Countdown: Free gift in 04:5", view);
 		Assert.Equal(1, PlayerPrefs.GetInt("GiftsGotten"));
 
-		game.Launch();
+		CultureInfo.CurrentCulture = new CultureInfo("en-US");
+		try { game.Launch(); } finally { CultureInfo.CurrentCulture = culture; }
 		Assert.Contains("Countdown: Free gift in 04:5", EndGame(game));
-		PlayerPrefs.SetString("GiftCountdown", DateTime.Now.AddSeconds(-1).ToString());
+		PlayerPrefs.SetString("GiftCountdown", DateTime.Now.AddSeconds(-1).ToString(CultureInfo.InvariantCulture));
 		game.Launch();
 		view = EndGame(game);
 		Assert.Contains("buttons: Restart, Share, Get", view);
@@ -112,7 +117,7 @@ public class ShopGiftTests
 		using var game = new Driver(gamesPlayed: 2);
 		Assert.Contains("buttons: Restart, Share, Earn Gems", EndGame(game));
 		string view = game.Run("click Earn Gems");
-		Assert.Contains("[ads] rewarded video shown and watched to its end (earn-gems-unit)", game.Log.ToString());
+		Assert.Equal(1, Count(game, "[ads] rewarded video shown and watched to its end (earn-gems-unit)"));
 		Assert.Contains("Gems: 20", view);
 		Assert.Equal(2, Count(game, "[sound] Gem"));
 		Assert.Contains("buttons: Restart, Share, Get", view);
@@ -183,7 +188,7 @@ public class ShopGiftTests
 			PlayerPrefs.SetInt("GiftsGotten", gifts);
 			panel.OnGet();
 			game.Player.Wait(0.2f);
-			TimeSpan left = DateTime.Parse(PlayerPrefs.GetString("GiftCountdown")) - DateTime.Now;
+			TimeSpan left = DateTime.Parse(PlayerPrefs.GetString("GiftCountdown"), CultureInfo.InvariantCulture) - DateTime.Now;
 			Assert.Equal(minutes[gifts - 1], (int)Math.Round(left.TotalMinutes));
 			Assert.StartsWith("Free gift in " + (minutes[gifts - 1] - 1).ToString("00") + ":5", panel.countdownText.text);
 		}

@@ -131,6 +131,10 @@ public class SystemTests
 		game.Run("click Restart", "wait 2", "click Play", "click Pause", "click Quit");
 		Assert.Equal(5, PlayerPrefs.GetInt("GamesPlayed"));
 		Assert.Equal(1, Count(game.Log.ToString(), "[ads] interstitial shown"));
+		// A shown interstitial is replaced by a fresh one, so game nine shows another.
+		PlayerPrefs.SetInt("GamesPlayed", 8);
+		game.Run("click Restart", "wait 2", "click Play", "click Pause", "click Quit");
+		Assert.Equal(2, Count(game.Log.ToString(), "[ads] interstitial shown"));
 	}
 
 	[Fact]
