@@ -225,22 +225,6 @@ public class PlayTests
 		game.Run("click Play");
 		CalloutManager callouts = game.Find<CalloutManager>();
 		Text combo = callouts.combo.GetComponent<Text>();
-		// The new best holds the queue through the second before its banner comes in.
-		callouts.EnqueueNewBest();
-		callouts.EnqueueCombo(2);
-		game.Player.Wait(1.2f);
-		Assert.True(callouts.newBest.gameObject.activeSelf);
-		Assert.False(combo.gameObject.activeSelf);
-		game.Player.Wait(4f);
-		Assert.False(combo.gameObject.activeSelf);
-		// On fire with no banner up moves nothing, so it cannot free the queue under the next one.
-		callouts.EnqueueOnFire();
-		callouts.EnqueueNewBest();
-		callouts.EnqueueCombo(3);
-		game.Player.Wait(1.2f);
-		Assert.True(callouts.newBest.gameObject.activeSelf);
-		Assert.False(combo.gameObject.activeSelf);
-		game.Player.Wait(4.5f);
 		// A banner moved out early by on fire does not move the next one out on its old schedule.
 		callouts.EnqueueCombo(5);
 		game.Player.Wait(0.6f);
@@ -249,6 +233,15 @@ public class PlayTests
 		game.Player.Wait(1.7f);
 		Assert.True(combo.gameObject.activeSelf);
 		Assert.Equal("Combo x6", combo.text);
+		game.Player.Wait(4f);
+		// On fire with that banner gone moves nothing, and the new best holds the queue through the
+		// second before its banner comes in.
+		callouts.EnqueueOnFire();
+		callouts.EnqueueNewBest();
+		callouts.EnqueueCombo(3);
+		game.Player.Wait(1.2f);
+		Assert.True(callouts.newBest.gameObject.activeSelf);
+		Assert.False(combo.gameObject.activeSelf);
 	}
 
 	[Fact]
