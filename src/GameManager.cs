@@ -184,9 +184,9 @@ public class GameManager : MonoBehaviour {
 		Background.Instance.StartTransitioning();
 
 		// Destroy all items
-		Item[] pickupsInScene = world.GetComponentsInChildren<Item>();
-		for (int i = 0; i < pickupsInScene.Length; i++) {
-			Destroy(pickupsInScene[i].gameObject);
+		Item[] itemsInScene = world.GetComponentsInChildren<Item>();
+		for (int i = 0; i < itemsInScene.Length; i++) {
+			Destroy(itemsInScene[i].gameObject);
 		}
 
 		freeGiftButtonGlow.gameObject.SetActive(false);
@@ -357,10 +357,10 @@ public class GameManager : MonoBehaviour {
 
 			// Every fourth finished game (count 3, 7, 11…) offers the earn-gems panel instead of
 			// the free-gift panel.
-			bool shouldShowExtraGiftPanel = (numberOfGamesPlayed % 4 == 3 || this.debugExtraGems);
+			bool shouldShowEarnPanel = (numberOfGamesPlayed % 4 == 3 || this.debugExtraGems);
 
-			giftPanelTransform.gameObject.SetActive(!shouldShowExtraGiftPanel);
-			earnPanelTransform.gameObject.SetActive(shouldShowExtraGiftPanel);
+			giftPanelTransform.gameObject.SetActive(!shouldShowEarnPanel);
+			earnPanelTransform.gameObject.SetActive(shouldShowEarnPanel);
 		}
 
 		foreach (AppearFrom af in gameOverScreen.GetComponentsInChildren<AppearFrom>()) {

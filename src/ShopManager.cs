@@ -168,7 +168,7 @@ public class ShopManager : MonoBehaviour
 		// textures then keep the last image.
 		StartCoroutine(DisableCamerasAndViewsAfterEndOfFrame());
 		
-		// Setting the sizeDelta.y of boardsContainer and diceContainer
+		// Setting the sizeDelta.y of boardProducts and diceProducts
 		boardProducts.GetComponent<RectTransform>().sizeDelta = Vector2.up * boardProducts.GetComponent<GridLayoutGroup>().cellSize.y * (boardThemes.Count - 1);
 		diceProducts.GetComponent<RectTransform>().sizeDelta = Vector2.up * diceProducts.GetComponent<GridLayoutGroup>().cellSize.y * (diceThemes.Count - 1);
 
@@ -201,11 +201,11 @@ public class ShopManager : MonoBehaviour
 	{
 		// Index 0 is never sold, so its price takes no part in these minimums; a list with nothing
 		// left to buy counts as unaffordable.
-		int n1 = boardThemes.Where((t, i) => i != 0 && !ownedBoards.Contains(i)).Select(t => t.price).DefaultIfEmpty(int.MaxValue).Min();
-		int n2 = diceThemes.Where((t, i) => i != 0 && !ownedDice.Contains(i)).Select(t => t.price).DefaultIfEmpty(int.MaxValue).Min();
+		int cheapestBoardPrice = boardThemes.Where((t, i) => i != 0 && !ownedBoards.Contains(i)).Select(t => t.price).DefaultIfEmpty(int.MaxValue).Min();
+		int cheapestDicePrice = diceThemes.Where((t, i) => i != 0 && !ownedDice.Contains(i)).Select(t => t.price).DefaultIfEmpty(int.MaxValue).Min();
 		
 		// The badge shows when the gems cover the cheapest unowned board or die.
-		if (GameManager.Instance.gems >= Mathf.Min(n1, n2) && !ownsEverything)
+		if (GameManager.Instance.gems >= Mathf.Min(cheapestBoardPrice, cheapestDicePrice) && !ownsEverything)
 		{
 			shopButtonBadge.gameObject.SetActive(true);
 			// A pulse chain already running is stopped first, so only one ever runs.
