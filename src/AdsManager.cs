@@ -62,14 +62,11 @@ public class AdsManager : MonoBehaviour
 		initialized = true;
 		
 		// The Android IDs are used on every platform; the Apple fields are never read here.
-		string bannerId = androidBannerID;
-		string interstitialId = androidInterstitialID;
-		
-		BannerView bannerView = new BannerView(bannerId, AdSize.SmartBanner, AdPosition.Bottom);
+		BannerView bannerView = new BannerView(androidBannerID, AdSize.SmartBanner, AdPosition.Bottom);
 		bannerView.LoadAd(adRequest);
 		bannerView.Show();
 		
-		interstitialAd = new InterstitialAd(interstitialId);
+		interstitialAd = new InterstitialAd(androidInterstitialID);
 		interstitialAd.LoadAd(adRequest);
 	}
 	
@@ -89,9 +86,7 @@ public class AdsManager : MonoBehaviour
 	{
 		Debug.Log("LoadExtraGiftAd()");
 		
-		string adUnitId = androidExtraGiftID;
-		
-		RewardBasedVideoAd.Instance.LoadAd(adRequest, adUnitId);
+		RewardBasedVideoAd.Instance.LoadAd(adRequest, androidExtraGiftID);
 	}
 	
 	public void ShowExtraGiftAd(Action rewarded, Action closed)
@@ -169,9 +164,7 @@ public class AdsManager : MonoBehaviour
 	{
 		Debug.Log("LoadEarnGemsAd()");
 		
-		string adUnitId = androidEarnGemsID;
-		
-		RewardBasedVideoAd.Instance.LoadAd(adRequest, adUnitId);
+		RewardBasedVideoAd.Instance.LoadAd(adRequest, androidEarnGemsID);
 	}
 	
 	public void ShowEarnGemsAd(Action rewarded, Action closed)

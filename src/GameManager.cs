@@ -1044,7 +1044,7 @@ public class GameManager : MonoBehaviour {
 
 	IEnumerator _GraduallyIncrementGems(int amount, int amountPerIncrement) {
 		// Zero or negative amounts give no steps, so nothing is added and no sound plays.
-		int numberOfIncrements = Mathf.CeilToInt((float)amount / (float)amountPerIncrement);
+		int numberOfIncrements = Mathf.CeilToInt((float)amount / amountPerIncrement);
 		for (int i = 1; i <= numberOfIncrements; i++) {
 			// The last step takes whatever is left so the total equals amount exactly. With amount
 			// 25 and step 10: 10, 10, then 25 - 20 = 5.

@@ -229,9 +229,6 @@ public class ShopManager : MonoBehaviour
 	
 	void UpdateHeaders()
 	{
-		List<BoardTheme> boardThemes = boardProductViewPrefab.GetComponent<Board>().themes;
-		List<DiceTheme> diceThemes = diceProductViewPrefab.GetComponent<Dice>().themes;
-		
 		// Counts leave out theme 0, so a new player sees 1/N.
 		boardsHeaderText.text = "Boards  <color=#999><size=45>" + ownedBoards.Count + "/" + (boardThemes.Count - 1) + "</size></color>";
 		diceHeaderText.text = "Dice  <color=#999><size=45>" + ownedDice.Count + "/" + (diceThemes.Count - 1) + "</size></color>";
