@@ -5,7 +5,7 @@ using GooglePlayGames;
 using UnityEngine;
 using Xunit;
 
-// Jobs 6 and 11 to 17: pause, dark mode and background, share, leaderboard, ads, frame rate, reload, editor keys.
+// Pause, dark mode and background, share, leaderboard, ads, frame rate, reload, editor keys.
 public class SystemTests
 {
 	static int Count(string text, string part)
