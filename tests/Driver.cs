@@ -39,6 +39,9 @@ public class Driver : IDisposable
 		return Player.View();
 	}
 
+	// Presses a button on screen without the second of frames that Run's click adds.
+	public void Click(string name) { Player.Buttons().First(b => b.name == name).Click(); }
+
 	public T Find<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectOfType<T>(); }
 
 	public void Dispose()

@@ -139,7 +139,7 @@ public class PlayTests
 		using var game = new Driver(gamesPlayed: 1);
 		game.Run("click Play", "key left", "key space", "wait 1", "click Pause", "click Quit");
 		int logged = game.Log.ToString().Length;
-		game.Player.Buttons().First(b => b.name == "Restart").Click();
+		game.Click("Restart");
 		game.Player.Wait(0.25f);
 		// The game-over backdrop starts fading only after the 0.3 s that Restart asks for.
 		Assert.Equal(0.66f, GameManager.Instance.gameOverScreen.GetComponentInChildren<FadeIn>().GetComponent<Graphic>().color.a);

@@ -13,11 +13,6 @@ public class SystemTests
 		return Regex.Matches(text, Regex.Escape(part)).Count;
 	}
 
-	static void Click(Driver game, string name)
-	{
-		game.Player.Buttons().First(b => b.name == name).Click();
-	}
-
 	static bool Shadows()
 	{
 		return Spawner.Instance.Dice.Any(d => d.shadow.gameObject.activeSelf);
@@ -28,7 +23,7 @@ public class SystemTests
 	{
 		using var game = new Driver(gamesPlayed: 3);
 		game.Run("click Play");
-		Click(game, "Pause");
+		game.Click("Pause");
 		game.Player.Wait(0.4f);
 		Assert.InRange(Time.timeScale, 0.1f, 0.9f);
 		string view = game.Run("wait 1");
@@ -60,7 +55,7 @@ public class SystemTests
 		Assert.DoesNotContain("background: #8ED1FC", view);
 		Assert.DoesNotContain("background: #1B1B2F", view);
 		Assert.Contains("Moon Icon", view);
-		Click(game, "Dark Mode");
+		game.Click("Dark Mode");
 		game.Player.Wait(0.15f);
 		view = game.Player.View();
 		Assert.Contains("background: #1B1B2F", view);
@@ -184,7 +179,7 @@ public class SystemTests
 		PlayerPrefs.SetInt("BestScore", 40);
 		game.Run("click Dark Mode");
 		GameManager before = GameManager.Instance;
-		Click(game, "Reload");
+		game.Click("Reload");
 		bool loader = false;
 		for (int i = 0; i < 60 && !(loader && Engine.ActiveSceneIndex == 1); i++)
 		{
