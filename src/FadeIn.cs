@@ -17,9 +17,10 @@ public class FadeIn : MonoBehaviour {
 		// The blur path is chosen only by the material's name, so a renamed material falls into
 		// the plain fade.
 		bool blurred = graphic.material.name == "BlurredUI";
+		// A running fade is finished first, so it cannot overwrite the colour set below.
+		graphic.DOComplete();
 		if (blurred) {
 			//Blur in
-			graphic.DOComplete();
 			// The colour goes from white to grey while the camera blur ramps up in parallel. Only
 			// the colour tween honours the delay.
 			graphic.materialForRendering.color = Color.white;
@@ -30,9 +31,7 @@ public class FadeIn : MonoBehaviour {
 			DOTween.To(() => blur.iterations, x => blur.iterations = x, 2, duration).SetUpdate(true);
 		} else {
 			// From() treats the current colour as the end point, so this sets the resting colour
-			// of black at 0.66 alpha, and the fade starts from alpha 0. A running fade is finished
-			// first, so it cannot overwrite that colour.
-			graphic.DOComplete();
+			// of black at 0.66 alpha, and the fade starts from alpha 0.
 			graphic.color = new Color(0, 0, 0, 0.66f);
 			foreach (Tweener tweener in CreateTweeners(withInherentDelay)) {
 				// The outline slot is null when the object has no SmoothOutline.
